@@ -3,8 +3,8 @@ using System.Linq;
 
 namespace lorrevia.com.UCS.Relay.Common
 {
-    /// <summary>Owner codes.</summary>
-    public static class Code_OwnerCD
+    /// <summary>The rule shared by the codes: not empty and alphanumeric.</summary>
+    public abstract class Code_Base
     {
         public enum CheckResultCode
         {
@@ -14,12 +14,22 @@ namespace lorrevia.com.UCS.Relay.Common
         }
 
         /// <summary>Checks the code; the out value is the code trimmed.</summary>
+        public static CheckResultCode Check(string inCode, out string outCode)
+        {
+            outCode = inCode.Trim();
+            if (outCode.Length == 0) return CheckResultCode.Empty;
+            if (outCode.All(char.IsLetterOrDigit) == false) return CheckResultCode.NotAlphanumeric;
+            return CheckResultCode.OK;
+        }
+    }
+
+    /// <summary>Owner codes.</summary>
+    public class Code_OwnerCD : Code_Base
+    {
+        /// <summary>Checks the code; the out value is the code trimmed.</summary>
         public static CheckResultCode Check_All(string inOwnerCD, out string outOwnerCD)
         {
-            outOwnerCD = inOwnerCD.Trim();
-            if (outOwnerCD.Length == 0) return CheckResultCode.Empty;
-            if (outOwnerCD.All(char.IsLetterOrDigit) == false) return CheckResultCode.NotAlphanumeric;
-            return CheckResultCode.OK;
+            return Check(inOwnerCD, out outOwnerCD);
         }
 
         /// <summary>The ID that the relay's paths use for the code: the code itself here.</summary>
@@ -30,22 +40,5 @@ namespace lorrevia.com.UCS.Relay.Common
     }
 
     /// <summary>Dataset codes.</summary>
-    public static class Code_DatasetCD
-    {
-        public enum CheckResultCode
-        {
-            OK,
-            Empty,
-            NotAlphanumeric
-        }
-
-        /// <summary>Checks the code; the out value is the code trimmed.</summary>
-        public static CheckResultCode Check(string inDatasetCD, out string outDatasetCD)
-        {
-            outDatasetCD = inDatasetCD.Trim();
-            if (outDatasetCD.Length == 0) return CheckResultCode.Empty;
-            if (outDatasetCD.All(char.IsLetterOrDigit) == false) return CheckResultCode.NotAlphanumeric;
-            return CheckResultCode.OK;
-        }
-    }
+    public class Code_DatasetCD : Code_Base { }
 }
