@@ -175,6 +175,7 @@ namespace lorrevia.com.DTS.Common
         {
             this.AddRelease((ReleaseMethod)doRelease);
 
+            this.INIDTSEnvironments = INIDTSEnvironments.INIInstance;
             this.TransportInfo = inTransportInfo;
             this.INIClient = inINIClient;
             this.StorageAccessInfo = inStorageAccessInfo;
