@@ -76,8 +76,9 @@ namespace lorrevia.com.DTS.Common
             get
             {
                 // Result is in hundredths of a percent, e.g. 3,000 of 12,000 bytes gives 2500.
-                // Multiplying first keeps precision; a zero maximum throws DivideByZeroException,
-                // and a long product above 2^63 wraps.
+                // Multiplying first keeps precision; a zero maximum gives 0, and a long product
+                // above 2^63 wraps.
+                if (this.ProgressMaximumLength == 0) return 0;
                 return (int)(this.ProgressCurrentLenth * 10000 / this.ProgressMaximumLength);
             }
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using lorrevia.com.Bridge.Common;
@@ -34,6 +35,7 @@ namespace lorrevia.com.DTS.Common
         /// <summary> Abort を要求し、指定したメッセージを理由として記録します </summary>
         /// <remarks>すでに Abort が要求されている時は何もしません。Cancel の要求は取り消されます。</remarks>
         /// <param name="inMessage">強制異常終了メッセージ</param>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void SetAbort(string inMessage)
         {
             // The first Abort reason wins; later ones are dropped.
@@ -50,6 +52,7 @@ namespace lorrevia.com.DTS.Common
         /// <summary> Abort を要求し、例外情報を理由として記録します </summary>
         /// <remarks>すでに Abort が要求されている時は何もしません。Cancel の要求は取り消されます。</remarks>
         /// <param name="inException">強制異常終了時に捕捉した例外情報</param>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void SetAbort(Exception inException)
         {
             if (this.Abort == true) return;
@@ -87,6 +90,7 @@ namespace lorrevia.com.DTS.Common
         public string CancelComments { get; private set; }
         /// <summary> Cancel を要求し、指定したメッセージを理由として記録します </summary>
         /// <remarks>すでに Abort/Cancel が要求されている時は何もしません。</remarks>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void SetCancel(string inCancelComments)
         {
             // Cancel never overrides an Abort or an earlier Cancel.
@@ -98,6 +102,7 @@ namespace lorrevia.com.DTS.Common
         }
         /// <summary> Cancel を要求し、INIClient.AcceptCancelComments を理由として記録します </summary>
         /// <remarks>すでに Abort/Cancel が要求されている時は何もしません。</remarks>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void SetCancel()
         {
             if (this.Abort == true) return;
@@ -191,7 +196,7 @@ namespace lorrevia.com.DTS.Common
             this.EnqueueComplete = false;
             // Integer division, e.g. a target of 100 and a piece length of 30 gives 3; below 1 it
             // is raised to 1.
-            this.AvailableWorkerThreadCount = TransportInfo.TargetPerformance / TransportInfo.PieceLength;
+            this.AvailableWorkerThreadCount = (Int32)(TransportInfo.TargetPerformance / TransportInfo.PieceLength);
             if (this.AvailableWorkerThreadCount < 1) this.AvailableWorkerThreadCount = 1;
 
             this.WriteInformationMessage("QueueControl", 1050, this.EditedAvailableWorkerThreadCount);

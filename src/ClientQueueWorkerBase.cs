@@ -188,7 +188,7 @@ namespace lorrevia.com.DTS.Common {
 					//========== ワーカースレッド数の調整
 					lock (this.ClientQueueControl.ClientQueueWorkers) {
 						//========== ワーカースレッド数の調整
-						if (this.ClientQueueControl.PerformanceList.Count > this.ClientQueueControl.INIClient.PerformanceAverageCount) {
+						if (this.ClientQueueControl.PerformanceList.Count >= this.ClientQueueControl.INIClient.PerformanceAverageCount) {
 							this.ClientQueueControl.PerformanceList.RemoveAt(0);
 						}
 						this.ClientQueueControl.PerformanceList.Add(this.Performance);

@@ -18,7 +18,7 @@ namespace lorrevia.com.DTS.Common {
 		/// <summary>
 		/// 目標性能の取得
 		/// </summary>
-		public Int32 TargetPerformance { get; private set; }
+		public Int64 TargetPerformance { get; private set; }
 		/// <summary>
 		/// 目標性能の表示用文字列の取得
 		/// </summary>
@@ -78,7 +78,7 @@ namespace lorrevia.com.DTS.Common {
 			if (iTemp < 1) {
 				iTemp = 1;
 			}
-			this.TargetPerformance = iTemp * 1024 * 1024;
+			this.TargetPerformance = (Int64)iTemp * 1024 * 1024;
 			this.WriteInformationMessage("Load", 1010, this.EditedTargetPerformance);
 			// PieceLength is set after TargetPerformance, so a subclass can base the piece size on
 			// it.

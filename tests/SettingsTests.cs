@@ -90,6 +90,7 @@ namespace lorrevia.com.DTS.Common.Tests
             Assert.Equal(16 * TestRoot.MB, lSpecified.PieceLength);
             Assert.Equal(3, lSpecified.WorkerThreadCount);
             Assert.Equal(100L * TestRoot.MB, lSpecified.MaximumQueueDataLength);
+            Assert.Equal(12500L * TestRoot.MB, new ExampleTransportInfo(lINIClient, new SpecifiedInfo(100000, null, null, null, false, 30)).TargetPerformance);
         }
 
         [Fact]
@@ -150,6 +151,7 @@ namespace lorrevia.com.DTS.Common.Tests
             lAborted.AddProgressCurrentLength(3000);
             Assert.Equal(2500, lAborted.Progress);
             Assert.Equal("25.00 %", lAborted.EditedProgress);
+            Assert.Equal("0.00 %", new ExampleClientControl(0).EditedProgress);
             Assert.True(lAborted.Running);
             lAborted.SetAbort("abort");
             Assert.False(lAborted.Running);
