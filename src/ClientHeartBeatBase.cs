@@ -25,7 +25,7 @@ namespace lorrevia.com.DTS.Common
         /// <param name="inClientQueueControl">キュー管理インスタンス</param>
         public ClientHeartBeatBase(ClientControlBase inClientControl, ClientQueueControlBase inClientQueueControl) : base()
         {
-            this.AddRelease((ReleaseMethod)doRelease);
+            this.AddRelease(this.doRelease);
             this.ClientControl = inClientControl;
             this.ClientQueueControl = inClientQueueControl;
         }

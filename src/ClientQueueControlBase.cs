@@ -178,7 +178,7 @@ namespace lorrevia.com.DTS.Common
         public ClientQueueControlBase(TransportInfo inTransportInfo, INIClientBase inINIClient, StorageAccessInfo inStorageAccessInfo, KeyHead inKeyHead)
             : base()
         {
-            this.AddRelease((ReleaseMethod)doRelease);
+            this.AddRelease(this.doRelease);
 
             this.INIDTSEnvironments = INIDTSEnvironments.INIInstance;
             this.TransportInfo = inTransportInfo;

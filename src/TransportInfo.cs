@@ -23,7 +23,7 @@ namespace lorrevia.com.DTS.Common {
 		/// 目標性能の表示用文字列の取得
 		/// </summary>
 		public string EditedTargetPerformance {
-			get { return FileControl.EditFileSizeExtension((Int64)this.TargetPerformance) + "/sec"; }
+			get { return FileControl.EditFileSizeExtension(this.TargetPerformance) + "/sec"; }
 		}
 		/// <summary>
 		/// 一度に処理するデータ長を取得します。
@@ -33,7 +33,7 @@ namespace lorrevia.com.DTS.Common {
 		/// 一度に処理するデータ長の表示用文字列の取得
 		/// </summary>
 		public string EditedPieceLength {
-			get { return FileControl.EditFileSizeExtension((Int64)this.PieceLength); }
+			get { return FileControl.EditFileSizeExtension(this.PieceLength); }
 		}
 		public Int64 MaximumQueueDataLength { get; private set; }
 		/// <summary>
