@@ -261,7 +261,7 @@ namespace lorrevia.com.DTS.Common {
 					inStorageAccess(inClientQueueInstance);
 					//========== 正常終了
 					return true;
-				} catch (Exception inException) {
+				} catch (Exception tException) {
 					// The client is dropped on every failure, so the next attempt builds a fresh
 					// connection.
 					this.doDisposeS3Client();
@@ -269,33 +269,33 @@ namespace lorrevia.com.DTS.Common {
 					tMessage.Append("Occurred Exception (%RetryMode%) ");
 					tMessage.Append(this.ClientQueueControl.MethodName);
 					tMessage.Append(Environment.NewLine);
-					tMessage.Append(inException.Message);
+					tMessage.Append(tException.Message);
 					tMessage.Append(Environment.NewLine);
 					tMessage.Append("Key;");
 					tMessage.Append(inClientQueueInstance.KeyRec.AccessKey);
 					string tMessageString = tMessage.ToString();
-					if (inException is AWSRestException) {
-						AWSRestException tAWSRestException = (AWSRestException)inException;
+					if (tException is AWSRestException) {
+						AWSRestException tAWSRestException = (AWSRestException)tException;
 						// Only HTTP 500 and 503 from AWS are retried. Any other AWS status aborts
 						// at once.
 						if (tAWSRestException.HttpStatus != HttpStatusCode.InternalServerError
 						&& tAWSRestException.HttpStatus != HttpStatusCode.ServiceUnavailable) {
 							tMessageString = tMessageString.Replace("%RetryMode%", "AWS Access Error");
 							if (this.ClientQueueControl.Abort) {
-								this.WriteWarningExceptionMessage(inThreadName, tMessageString, inException);
+								this.WriteWarningExceptionMessage(inThreadName, tMessageString, tException);
 							} else {
-								this.ClientQueueControl.SetAbort(inException);
-								this.WriteErrorExceptionMessage(inThreadName, tMessageString, inException);
+								this.ClientQueueControl.SetAbort(tException);
+								this.WriteErrorExceptionMessage(inThreadName, tMessageString, tException);
 							}
 							return false;
 						}
-					} else if (inException is UserException) {
+					} else if (tException is UserException) {
 						tMessageString = tMessageString.Replace("%RetryMode%", "Occurrd UserException");
 						if (this.ClientQueueControl.Abort) {
-							this.WriteWarningExceptionMessage(inThreadName, tMessageString, inException);
+							this.WriteWarningExceptionMessage(inThreadName, tMessageString, tException);
 						} else {
-							this.ClientQueueControl.SetAbort(inException);
-							this.WriteErrorExceptionMessage(inThreadName, tMessageString, inException);
+							this.ClientQueueControl.SetAbort(tException);
+							this.WriteErrorExceptionMessage(inThreadName, tMessageString, tException);
 						}
 						return false;
 					}
@@ -304,15 +304,15 @@ namespace lorrevia.com.DTS.Common {
 					if (tRetry > this.ClientQueueControl.INIClient.MaximumRetry) {
 						tMessageString = tMessageString.Replace("%RetryMode%", "Retry Over");
 						if (this.ClientQueueControl.Abort) {
-							this.WriteWarningExceptionMessage(inThreadName, tMessageString, inException);
+							this.WriteWarningExceptionMessage(inThreadName, tMessageString, tException);
 						} else {
-							this.ClientQueueControl.SetAbort(inException);
-							this.WriteErrorExceptionMessage(inThreadName, tMessageString, inException);
+							this.ClientQueueControl.SetAbort(tException);
+							this.WriteErrorExceptionMessage(inThreadName, tMessageString, tException);
 						}
 						return false;
 					}
 					tMessageString = tMessageString.Replace("%RetryMode%", "Retry[" + tRetry.ToString() + "/" + this.ClientQueueControl.INIClient.MaximumRetry.ToString() + "]");
-					this.WriteWarningExceptionMessage(inThreadName, tMessageString, inException);
+					this.WriteWarningExceptionMessage(inThreadName, tMessageString, tException);
 					Thread.Sleep(this.ClientQueueControl.INIClient.RetryIntervalMilliseconds);
 				}
 			}

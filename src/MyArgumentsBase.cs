@@ -133,11 +133,11 @@ namespace lorrevia.com.DTS.Common
         }
         private int? doGetInt(EXEArguments inEXEArguments, string inKey)
         {
-            string lPieceLengthMB = inEXEArguments[inKey];
-            if (string.IsNullOrEmpty(lPieceLengthMB)) return null;
+            string lValueText = inEXEArguments[inKey];
+            if (string.IsNullOrEmpty(lValueText)) return null;
 
             int lValue;
-            if (int.TryParse(lPieceLengthMB, out lValue) == false)
+            if (int.TryParse(lValueText, out lValue) == false)
             {
                 throw new EXEArgumentsErrorException("Invalid " + inKey);
             }

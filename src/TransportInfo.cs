@@ -71,14 +71,14 @@ namespace lorrevia.com.DTS.Common {
 			} else {
 				tNetworkBandwidthMbps = this.SpecifiedInfo.NetworkBandwidthMbps.Value;
 			}
-			Int32 iTemp;
+			Int32 tMegaBytesPerSecond;
 			// Converts Mbps to whole megabytes per second, with a floor of 1. For example, 100
 			// Mbps gives 12, so the target is 12 × 1024 × 1024 bytes per second.
-			iTemp = tNetworkBandwidthMbps / 8; //1バイト＝8bit
-			if (iTemp < 1) {
-				iTemp = 1;
+			tMegaBytesPerSecond = tNetworkBandwidthMbps / 8; //1バイト＝8bit
+			if (tMegaBytesPerSecond < 1) {
+				tMegaBytesPerSecond = 1;
 			}
-			this.TargetPerformance = (Int64)iTemp * 1024 * 1024;
+			this.TargetPerformance = (Int64)tMegaBytesPerSecond * 1024 * 1024;
 			this.WriteInformationMessage("Load", 1010, this.EditedTargetPerformance);
 			// PieceLength is set after TargetPerformance, so a subclass can base the piece size on
 			// it.
